@@ -1,0 +1,22 @@
+namespace ZALRELIN.Common.DataCollect.DriverConnect
+{
+    using A;
+    using ZALRELIN.UI.DataCollectUtil;
+
+    public class DaemonInstallFailInfo : CollectDataBase
+    {
+        /// <summary>
+        /// Reports the helper-service install error code and text exactly as given, without
+        /// checking them.
+        /// </summary>
+        public DaemonInstallFailInfo(LMH device, string errorCode, string errorText)
+        {
+            this.ADB_Error_Code = errorCode;
+            this.ADB_Error_Text = errorText;
+        }
+
+        public string ADB_Error_Code { get; private set; }
+
+        public string ADB_Error_Text { get; private set; }
+    }
+}
