@@ -12,37 +12,8 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
     /// only when the device has a connection whose DeviceInfo is an IUSBDeviceBaseInfo; otherwise
     /// only the operating system fields are set.
     /// </summary>
-    public class ConnectFailInfo : CollectDataBase
+    public partial class ConnectFailInfo : CollectDataBase
     {
-        IMobileDevice device;
-
-        public string Connect_Type;
-        public string Connect_Status;
-        public string Driver_Install_State;
-        public string Driver_Node_Status;
-        public int User_OS_Type;
-        public string OS_Name_String;
-        public int OS_Version_Code_Major;
-        public int OS_Version_Code_Minor;
-        public int OS_Version_Code_Revision;
-        public int OS_Version_Code_Build;
-        public string OS_Language;
-        public int OS_BITS;
-        public int Device_VID;
-        public int Device_PID;
-        public string Deviece_ID;
-        public string Device_Friend_Name;
-        public string Failure_Description;
-        public string Device_Platform;
-
-        public ConnectFailInfo(IMobileDevice device, string stageCode)
-        {
-            this.device = device;
-            // The stage code passed in is stored as the failure description.
-            this.Failure_Description = stageCode;
-            Init();
-        }
-
         void Init()
         {
             this.User_OS_Type = 1;

@@ -1,11 +1,15 @@
 namespace ZALRELIN.Common.DataCollect.DriverConnect
 {
-    using A;
+    using System;
+    using ZALRELIN.Common.DataCollect;
+    using ZALRELIN.Device;
+    using ZALRELIN.Utility;
     using ZALRELIN.UI.DataCollectUtil;
+    using System.Globalization;
 
     public partial class ConnectFailInfo : CollectDataBase
     {
-        private LMH device;
+        private IMobileDevice device;
         public string Connect_Type;
         public string Connect_Status;
         public string Driver_Install_State;
@@ -29,7 +33,7 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
         /// Both fields are assigned before Init runs, so Init can read the device and the stage
         /// code.
         /// </summary>
-        public ConnectFailInfo(LMH device, string stageCode)
+        public ConnectFailInfo(IMobileDevice device, string stageCode)
         {
             this.device = device;
             this.Failure_Description = stageCode;

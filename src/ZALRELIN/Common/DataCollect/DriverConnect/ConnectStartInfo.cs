@@ -1,11 +1,14 @@
 namespace ZALRELIN.Common.DataCollect.DriverConnect
 {
-    using A;
+    using ZALRELIN.Device;
     using ZALRELIN.UI.DataCollectUtil;
+    using ZALRELIN.Utility;
+    using ZALRELIN.Configuration;
+    using EmbeddedLoader;
 
     public class ConnectStartInfo : CollectDataBase
     {
-        private LMH device;
+        private IMobileDevice device;
         public string Connect_Type;
         public int Device_VID;
         public int Device_PID;
@@ -18,41 +21,41 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
         public string Dev_Friend_Name;
         public string Device_Platform;
 
-        public ConnectStartInfo(LMH device)
+        public ConnectStartInfo(IMobileDevice device)
         {
             this.device = device;
             this.Init();
         }
 
         /// <summary>
-        /// Every field keeps its default when the device or its NC is null, or when OSC.I returns
-        /// null.
+        /// Every field keeps its default when the device or its DeviceInfo is null, or when the
+        /// connection's DeviceInfo is no IUSBDeviceBaseInfo.
         /// </summary>
         private void Init()
         {
             if (this.device != null)
             {
-                if (this.device.NC == null)
+                if (this.device.DeviceInfo == null)
                 {
                     return;
                 }
-                DGE dge = OSC.I(this.device.AC.ZD);
+                IUSBDeviceBaseInfo dge = this.device.Connection.DeviceInfo as IUSBDeviceBaseInfo;
                 if (dge != null)
                 {
-                    this.Device_VID = dge.XU.WB;
-                    this.Device_PID = dge.XU.XB;
-                    this.Device_ID = dge.XU.EB;
-                    this.Device_Description = dge.XU.PB;
-                    this.Device_WpdName = dge.XU.NB;
-                    this.Device_BUS_Description = dge.XU.JB;
-                    this.Dev_Manufacturer = dge.LU;
+                    this.Device_VID = dge.DeviceNode.VID;
+                    this.Device_PID = dge.DeviceNode.PID;
+                    this.Device_ID = dge.DeviceNode.Id;
+                    this.Device_Description = dge.DeviceNode.FriendlyName;
+                    this.Device_WpdName = dge.DeviceNode.WpdName;
+                    this.Device_BUS_Description = dge.DeviceNode.Product;
+                    this.Dev_Manufacturer = dge.Manufacturer;
                     // The friendly name reuses the same source as Device_Description.
-                    this.Dev_Friend_Name = dge.XU.PB;
-                    this.Dev_Class_GUID = NCE.I(dge.WC, NCE.JCE.IP);
+                    this.Dev_Friend_Name = dge.DeviceNode.FriendlyName;
+                    this.Dev_Class_GUID = DevicePropertyReader.RegistryPropertyValue(dge.Id, DevicePropertyReader.DeviceProperty.ClassGUID);
                     // Connect type and platform are set only inside this block, so they stay null
                     // whenever the lookup yields nothing.
-                    this.Connect_Type = this.device.AC.GD.ToString();
-                    this.Device_Platform = dge.DR.ToString();
+                    this.Connect_Type = this.device.Connection.Mode.ToString();
+                    this.Device_Platform = dge.OSPlatform.ToString();
                 }
             }
         }

@@ -1,33 +1,33 @@
 namespace ZALRELIN.Common.DataCollect.DriverConnect
 {
-    using A;
+    using ZALRELIN.Device;
     using ZALRELIN.UI.DataCollectUtil;
 
     public class ConnectSuccessInfo : CollectDataBase
     {
-        private LMH device;
+        private IMobileDevice device;
 
-        public ConnectSuccessInfo(LMH device)
+        public ConnectSuccessInfo(IMobileDevice device)
         {
             this.device = device;
             this.Init();
         }
 
         /// <summary>
-        /// Both properties stay null when the device or its NC is null.
+        /// Both properties stay null when the device or its DeviceInfo is null.
         /// </summary>
         private void Init()
         {
             if (this.device != null)
             {
-                if (this.device.NC == null)
+                if (this.device.DeviceInfo == null)
                 {
                     return;
                 }
-                this.Connect_Type = this.device.AC.GD.ToString();
-                // The platform comes from NC here, whereas ConnectStartInfo reads it from the
-                // OSC.I lookup.
-                this.Device_Platform = this.device.NC.DR.ToString();
+                this.Connect_Type = this.device.Connection.Mode.ToString();
+                // The platform comes from DeviceInfo here, whereas ConnectStartInfo reads it from
+                // the connection's IUSBDeviceBaseInfo.
+                this.Device_Platform = this.device.DeviceInfo.OSPlatform.ToString();
             }
         }
 

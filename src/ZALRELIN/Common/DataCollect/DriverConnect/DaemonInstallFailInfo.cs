@@ -1,7 +1,8 @@
 namespace ZALRELIN.Common.DataCollect.DriverConnect
 {
-    using A;
+    using ZALRELIN.Device;
     using ZALRELIN.UI.DataCollectUtil;
+    using ZALRELIN.Utility;
 
     public class DaemonInstallFailInfo : CollectDataBase
     {
@@ -9,7 +10,7 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
         /// Reports the helper-service install error code and text exactly as given, without
         /// checking them.
         /// </summary>
-        public DaemonInstallFailInfo(LMH device, string errorCode, string errorText)
+        public DaemonInstallFailInfo(IMobileDevice device, string errorCode, string errorText)
         {
             this.ADB_Error_Code = errorCode;
             this.ADB_Error_Text = errorText;

@@ -9,13 +9,8 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
     /// Records the version of the driver INF whose install failed. The version fields stay 0 when
     /// the file is missing, lacks the .inf extension, or holds no parsable version.
     /// </summary>
-    class DeviceInstallFailInfo : CollectDataBase
+    partial class DeviceInstallFailInfo : CollectDataBase
     {
-        public DeviceInstallFailInfo(IMobileDevice device, string driverInfFilePath)
-        {
-            Init(driverInfFilePath);
-        }
-
         void Init(string driverInfFilePath)
         {
             if (!System.IO.File.Exists(driverInfFilePath))
@@ -66,17 +61,6 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
                 this.Driver_Version_Code_Revision = validVer.Revision;
                 this.Driver_Version_Code_Build = validVer.Build;
             }
-        }
-
-        public int Driver_Version_Code_Major { get; private set; }
-        public int Driver_Version_Code_Minor { get; private set; }
-        public int Driver_Version_Code_Revision { get; private set; }
-        public int Driver_Version_Code_Build { get; private set; }
-
-        public string Driver_Install_Command_Line
-        {
-            get;
-            set;
         }
     }
 }

@@ -1,14 +1,14 @@
 namespace ZALRELIN.Common.DataCollect.DriverConnect
 {
-    using A;
     using ZALRELIN.UI.DataCollectUtil;
+    using ZALRELIN.Device;
 
     public class DriverUncompressFailInfo : CollectDataBase
     {
         /// <summary>
         /// Only the target path is kept for the report, and it is not checked.
         /// </summary>
-        public DriverUncompressFailInfo(LMH device, string filePath)
+        public DriverUncompressFailInfo(IMobileDevice device, string filePath)
         {
             this.Uncompress_Target_Path = filePath;
         }
