@@ -434,10 +434,8 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
                 {
                     return null;
                 }
-                // Subnodes are looked up under a SessionConnectCount child, but
-                // CheckCreateConnectSubNode appends them directly, so a stored record's subnodes
-                // are not found and are appended again on each write.
-                return thisNode.SelectSingleNode(string.Format("SessionConnectCount/{0}", nodeName)) as XmlElement;
+                // Subnodes are direct children, as CheckCreateConnectSubNode appends them.
+                return thisNode.SelectSingleNode(string.Format("./{0}", nodeName)) as XmlElement;
             }
 
             private XmlElement CheckCreateConnectSubNode( XmlElement thisNode,  string nodeName)
