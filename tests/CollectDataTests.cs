@@ -34,17 +34,7 @@ namespace DriverConnect.Tests
             MobileEntity phone = Phone("R1");
             try
             {
-                Assert.Empty(Posts(() =>
-                {
-                    CollectData.PostConnectionStart(phone);
-                    CollectData.PostDeviceNotReady(phone);
-                    CollectData.PostDriverUncompressFail(phone, "path");
-                    CollectData.PostDriverInstallFail(phone, "driver.inf");
-                    CollectData.PostDaemonInstallFail(phone, "1", "text");
-                    CollectData.PostConnectionFailure(phone);
-                    CollectData.PostConnectionSuccess(phone);
-                    CollectData.PostDataInDevice();
-                }));
+                Assert.Empty(Posts(() => { PostEachCall(phone); CollectData.PostDataInDevice(); }));
                 Assert.Null(Record(folder, "R1"));
             }
             finally
@@ -64,7 +54,7 @@ namespace DriverConnect.Tests
             Assert.Equal(StageCode.None, CollectData.CurrentConnectionStatus);
             Assert.Contains("Connect_Type=AndroidADB, Device_VID=6353, Device_PID=20199, Device_ID=node, Dev_Class_GUID={guid}, Device_Description=ADB Interface", post);
             Assert.Contains("Dev_Manufacturer=Google, Dev_Friend_Name=ADB Interface, Device_Platform=Android", post);
-            XmlAssertRecorded(Record(folder, "J2"), "TotalConnectCount", "0");
+            AssertRecorded(Record(folder, "J2"), "TotalConnectCount", "0");
         }
 
         [Fact]
@@ -74,8 +64,8 @@ namespace DriverConnect.Tests
             MobileEntity phone = Phone("J3");
             string post = Post(Posts(() => { CollectData.PostConnectionStart(phone); CollectData.PostConnectionSuccess(phone); }), "ConnectSuccess");
             Assert.EndsWith(": Connect_Type=AndroidADB, Device_Platform=Android", post);
-            XmlAssertRecorded(Record(folder, "J3"), "TotalConnectCount", "1");
-            Assert.NotEqual(DateTime.MinValue.ToString(), ((XmlElement)Record(folder, "J3").SelectSingleNode("SuccessConnect")).GetAttribute("LastEndConnectTime"));
+            AssertRecorded(Record(folder, "J3"), "TotalConnectCount", "1");
+            Assert.NotEqual(DateTime.MinValue.ToString(), Record(folder, "J3")["SuccessConnect"].GetAttribute("LastEndConnectTime"));
         }
 
         [Fact]
@@ -88,8 +78,8 @@ namespace DriverConnect.Tests
             Assert.Contains("OS_BITS=" + (Environment.Is64BitOperatingSystem ? 64 : 32), post);
             Assert.Contains("OS_Version_Code_Major=" + Environment.OSVersion.Version.Major, post);
             Assert.Contains("Deviece_ID=node, Device_Friend_Name=Pixel, Failure_Description=ADB_Interface_Not_Found, Device_Platform=Android", post);
-            Assert.Equal("1", ((XmlElement)Record(folder, "J4").SelectSingleNode("FailConnect")).GetAttribute("TryFailCount"));
-            Assert.Equal("1", ((XmlElement)Record(folder, "J4").SelectSingleNode("SuccessConnect")).GetAttribute("TryFailCount"));
+            Assert.Equal("1", Record(folder, "J4")["FailConnect"].GetAttribute("TryFailCount"));
+            Assert.Equal("1", Record(folder, "J4")["SuccessConnect"].GetAttribute("TryFailCount"));
         }
 
         [Fact]
@@ -97,11 +87,7 @@ namespace DriverConnect.Tests
         {
             Start();
             MobileEntity phone = Phone("J5");
-            using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SYSTEM\CurrentControlSet\Enum\" + phone.DeviceInfo.Id))
-            {
-                key.SetValue("Service", "WinUSB");
-                key.SetValue("LowerFilters", new[] { "first", "second" }, Microsoft.Win32.RegistryValueKind.MultiString);
-            }
+            Register(phone, "Service", "WinUSB", "LowerFilters", new[] { "first", "second" });
             Posts(() => CollectData.PostConnectionStart(phone));
             string post = Post(Posts(() => CollectData.PostDeviceNotReady(phone)), "DeviceNotReady");
             Assert.EndsWith(": Driver_Services=WinUSB, Driver_Lower_Filter=first,second", post);
@@ -183,17 +169,7 @@ namespace DriverConnect.Tests
             MobileEntity unknown = new MobileEntity { Device = AndroidDevice.UnknownDevice };
             foreach (MobileEntity device in new[] { null, unknown })
             {
-                var posts = Posts(() =>
-                {
-                    CollectData.PostConnectionStart(device);
-                    CollectData.PostDeviceNotReady(device);
-                    CollectData.PostDriverUncompressFail(device, "path");
-                    CollectData.PostDriverInstallFail(device, "driver.inf");
-                    CollectData.PostDaemonInstallFail(device, "1", "text");
-                    CollectData.PostConnectionSuccess(device);
-                    CollectData.PostConnectionFailure(device);
-                });
-                string post = Assert.Single(posts);
+                string post = Assert.Single(Posts(() => PostEachCall(device)));
                 Assert.Contains("ConnectFail: Connect_Type=, Connect_Status=, Driver_Install_State=, Driver_Node_Status=, User_OS_Type=1", post);
                 Assert.Contains("Device_VID=0, Device_PID=0, Deviece_ID=, Device_Friend_Name=, Failure_Description=None, Device_Platform=", post);
             }
@@ -234,9 +210,9 @@ namespace DriverConnect.Tests
             Assert.Null(Record(folder, "R4other"));
 
             Posts(() => CollectData.PostConnectionStart(noPsn));
-            XmlAssertRecorded(Record(folder, "NA"), "TotalConnectCount", "0");
+            AssertRecorded(Record(folder, "NA"), "TotalConnectCount", "0");
             Posts(() => CollectData.PostConnectionFailure(noAdb));
-            XmlAssertRecorded(Record(folder, "NA"), "TotalConnectCount", "1");
+            AssertRecorded(Record(folder, "NA"), "TotalConnectCount", "1");
         }
 
         [Fact]
@@ -256,7 +232,18 @@ namespace DriverConnect.Tests
             Assert.Equal("DataCollect.DriverConnect.DeviceNotReady: Driver_Services=, Driver_Lower_Filter=", posts[2]);
         }
 
-        private static void XmlAssertRecorded(XmlElement record, string name, string value)
+        private static void PostEachCall(MobileEntity device)
+        {
+            CollectData.PostConnectionStart(device);
+            CollectData.PostDeviceNotReady(device);
+            CollectData.PostDriverUncompressFail(device, "path");
+            CollectData.PostDriverInstallFail(device, "driver.inf");
+            CollectData.PostDaemonInstallFail(device, "1", "text");
+            CollectData.PostConnectionSuccess(device);
+            CollectData.PostConnectionFailure(device);
+        }
+
+        private static void AssertRecorded(XmlElement record, string name, string value)
         {
             Assert.NotNull(record);
             Assert.Equal(value, record.GetAttribute(name));

@@ -55,13 +55,13 @@ namespace DriverConnect.Tests
         }
 
         /// <summary>Writes the device's values where the host system keeps them.</summary>
-        public static void Register(MobileEntity device, params string[] nameValues)
+        public static void Register(MobileEntity device, params object[] nameValues)
         {
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SYSTEM\CurrentControlSet\Enum\" + device.DeviceInfo.Id))
             {
                 for (int i = 0; i < nameValues.Length; i += 2)
                 {
-                    key.SetValue(nameValues[i], nameValues[i + 1]);
+                    key.SetValue((string)nameValues[i], nameValues[i + 1]);
                 }
             }
         }
