@@ -53,6 +53,23 @@ namespace DriverConnect.Tests
             Assert.False(root.HasChildNodes);
         }
 
+        /// <summary>
+        /// The interval rule, the same through either recorder: a side's first end re-arms it without
+        /// a report, a report needs the interval and the newest end, and it carries the side's fail
+        /// count, which a success report resets on both sides.
+        /// </summary>
+        private static void AssertTheIntervalRule(Func<bool, TimeSpan, bool> end, List<string> reports)
+        {
+            Assert.False(end(false, TimeSpan.Zero));
+            Assert.True(end(false, TimeSpan.Zero));
+            Assert.False(end(false, TimeSpan.FromHours(1)));
+            Thread.Sleep(1100);
+            Assert.False(end(true, TimeSpan.Zero));
+            Assert.True(end(true, TimeSpan.Zero));
+            Assert.False(end(false, TimeSpan.Zero));
+            Assert.Equal(new[] { "False 2", "True 3" }, reports);
+        }
+
         [Fact]
         public void AReportNeedsTheIntervalAndTheNewestEndAndCarriesTheFailCount()
         {
@@ -60,17 +77,7 @@ namespace DriverConnect.Tests
             XMLData recorder = XMLData.Instance;
             var reports = new List<string>();
             recorder.NoticeUser += (sender, e) => reports.Add(e.Success + " " + e.Info.TryFailCount);
-            Posts(() =>
-            {
-                Assert.False(recorder.SaveEndTimeAndReport(false, "R8", TimeSpan.Zero));
-                Assert.True(recorder.SaveEndTimeAndReport(false, "R8", TimeSpan.Zero));
-                Assert.False(recorder.SaveEndTimeAndReport(false, "R8", TimeSpan.FromHours(1)));
-                Thread.Sleep(1100);
-                Assert.False(recorder.SaveEndTimeAndReport(true, "R8", TimeSpan.Zero));
-                Assert.True(recorder.SaveEndTimeAndReport(true, "R8", TimeSpan.Zero));
-                Assert.False(recorder.SaveEndTimeAndReport(false, "R8", TimeSpan.Zero));
-            });
-            Assert.Equal(new[] { "False 2", "True 3" }, reports);
+            Posts(() => AssertTheIntervalRule((success, interval) => recorder.SaveEndTimeAndReport(success, "R8", interval), reports));
             Assert.Equal("1", Record(folder, "R8")["FailConnect"].GetAttribute("TryFailCount"));
             Assert.Equal("1", Record(folder, "R8")["SuccessConnect"].GetAttribute("TryFailCount"));
         }
@@ -124,14 +131,7 @@ namespace DriverConnect.Tests
             ConnectDuplicateReport report = ConnectDuplicateReport.CreateConfig(folder, ModelVersion);
             var reports = new List<string>();
             report.DuplicateCommitHandler += (sender, e) => reports.Add(e.Success + " " + e.Info.TryFailCount);
-            Assert.False(report.CheckCommitCollectIf(false, "R10", TimeSpan.Zero));
-            Assert.True(report.CheckCommitCollectIf(false, "R10", TimeSpan.Zero));
-            Assert.False(report.CheckCommitCollectIf(false, "R10", TimeSpan.FromHours(1)));
-            Thread.Sleep(1100);
-            Assert.False(report.CheckCommitCollectIf(true, "R10", TimeSpan.Zero));
-            Assert.True(report.CheckCommitCollectIf(true, "R10", TimeSpan.Zero));
-            Assert.False(report.CheckCommitCollectIf(false, "R10", TimeSpan.Zero));
-            Assert.Equal(new[] { "False 2", "True 3" }, reports);
+            AssertTheIntervalRule((success, interval) => report.CheckCommitCollectIf(success, "R10", interval), reports);
 
             ConnectDuplicateReport.CreateConfig(folder, new Version(3, 1, 0)).DuplicateCommitHandler += (sender, e) => reports.Add(e.Success + " " + e.Info.TryFailCount);
             Assert.False(ConnectDuplicateReport.Config.CheckCommitCollectIf(true, "R10", TimeSpan.Zero));
