@@ -36,7 +36,7 @@ namespace DriverConnect.Tests
             Assert.Equal("1", before["FailConnect"].GetAttribute("TryFailCount"));
             Assert.Equal("3.0.0", before["SuccessConnect"].GetAttribute("ProgramVersion"));
 
-            XMLData.Create(folder, ModelVersion);
+            Restart(XMLData.Instance, () => XMLData.Create(folder, ModelVersion));
             CollectData.PostDriverVersion(ModelVersion);
             Assert.Equal(Sides(before), Sides(Record(folder, "J10")));
             Assert.Equal(2, Posts(CollectData.PostDataInDevice).Count);
@@ -47,7 +47,7 @@ namespace DriverConnect.Tests
         {
             string folder = Start();
             File.WriteAllText(Path.Combine(folder, XMLData.FileName), "<DataCollectMap><DataCollectMap PSN=");
-            XMLData.Create(folder, ModelVersion);
+            Restart(XMLData.Instance, () => XMLData.Create(folder, ModelVersion));
             XmlElement root = Saved(folder, XMLData.FileName).DocumentElement;
             Assert.Equal("DataCollectMap", root.Name);
             Assert.False(root.HasChildNodes);
@@ -92,7 +92,7 @@ namespace DriverConnect.Tests
             side.SetAttribute("LastEndConnectTime", new DateTime(2000, 1, 1).ToString());
             side.SetAttribute("Commit", "False");
             document.Save(Path.Combine(folder, XMLData.FileName));
-            XMLData.Create(folder, ModelVersion);
+            Restart(XMLData.Instance, () => XMLData.Create(folder, ModelVersion));
             CollectData.PostDriverVersion(ModelVersion);
 
             Assert.Empty(Posts(() => Assert.False(XMLData.Instance.SaveEndTimeAndReport(true, "R9", TimeSpan.Zero))));
@@ -133,7 +133,7 @@ namespace DriverConnect.Tests
             report.DuplicateCommitHandler += (sender, e) => reports.Add(e.Success + " " + e.Info.TryFailCount);
             AssertTheIntervalRule((success, interval) => report.CheckCommitCollectIf(success, "R10", interval), reports);
 
-            ConnectDuplicateReport.CreateConfig(folder, new Version(3, 1, 0)).DuplicateCommitHandler += (sender, e) => reports.Add(e.Success + " " + e.Info.TryFailCount);
+            Restart(report, () => ConnectDuplicateReport.CreateConfig(folder, new Version(3, 1, 0))).DuplicateCommitHandler += (sender, e) => reports.Add(e.Success + " " + e.Info.TryFailCount);
             Assert.False(ConnectDuplicateReport.Config.CheckCommitCollectIf(true, "R10", TimeSpan.Zero));
             Assert.True(ConnectDuplicateReport.Config.UpdateOnProgramEnd());
             Assert.Equal(new[] { "False 2", "True 3", "True 1" }, reports);
