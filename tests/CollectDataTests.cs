@@ -110,7 +110,7 @@ namespace DriverConnect.Tests
             string folder = Start();
             MobileEntity phone = Phone("J7");
             string inf = Path.Combine(folder, "android.INF");
-            File.WriteAllText(inf, "[Version]\r\nDriverVer=1.0\r\n; comment=x\r\n[data_step1]\r\n DriverVer = 06/21/2006,6.1.7600.16385,7.0\r\n");
+            File.WriteAllText(inf, "[Strings]\r\nDriverVer=1.0\r\n; comment=x\r\n[version]\r\n DriverVer = 06/21/2006,6.1.7600.16385,7.0\r\n");
             Posts(() => CollectData.PostConnectionStart(phone));
             string post = Post(Posts(() => CollectData.PostDriverInstallFail(phone, inf)), "InstallDrive");
             Assert.Contains(": Driver_Version_Code_Major=6, Driver_Version_Code_Minor=1, Driver_Version_Code_Revision=16385, Driver_Version_Code_Build=7600,", post);
@@ -123,9 +123,9 @@ namespace DriverConnect.Tests
             string folder = Start();
             MobileEntity phone = Phone("R7");
             string noVersion = Path.Combine(folder, "none.inf"), noValue = Path.Combine(folder, "empty.inf"), text = Path.Combine(folder, "driver.txt");
-            File.WriteAllText(noVersion, "[Data_Step1]\nDriverVer=06/21/2006,release\n");
-            File.WriteAllText(noValue, "[Version]\nDriverVer=6.1\n");
-            File.WriteAllText(text, "[Data_Step1]\nDriverVer=6.1\n");
+            File.WriteAllText(noVersion, "[Version]\nDriverVer=06/21/2006,release\n");
+            File.WriteAllText(noValue, "[Strings]\nDriverVer=6.1\n");
+            File.WriteAllText(text, "[Version]\nDriverVer=6.1\n");
             foreach (string inf in new[] { noVersion, noValue, text, Path.Combine(folder, "missing.inf") })
             {
                 Assert.Contains(": Driver_Version_Code_Major=0, Driver_Version_Code_Minor=0, Driver_Version_Code_Revision=0, Driver_Version_Code_Build=0,",

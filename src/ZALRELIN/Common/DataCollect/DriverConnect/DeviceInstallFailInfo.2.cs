@@ -24,8 +24,8 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
                 return;
             }
             ZALRELIN.Configuration.IniConfig config = new ZALRELIN.Configuration.IniConfig(driverInfFilePath);
-            // The version is read from the DriverVer key in the Data_Step1 section.
-            string verStr = config.ReadValue("Data_Step1", "DriverVer", string.Empty);
+            // The version is read from the DriverVer key in the Version section.
+            string verStr = config.ReadValue("Version", "DriverVer", string.Empty);
             if (string.IsNullOrEmpty(verStr))
             {
                 return;
