@@ -20,7 +20,7 @@ namespace DriverConnect.Tests
     /// </summary>
     internal static class Host
     {
-        public static readonly Version ModelVersion = new Version(3, 0, 0);
+        public static readonly Version ModelVersion = new Version(3, 0, 0, 0);
 
         /// <summary>
         /// A new record folder with XMLData placed in it and CollectData started. The folder is

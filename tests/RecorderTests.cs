@@ -34,12 +34,17 @@ namespace DriverConnect.Tests
             XmlElement before = Record(folder, "J10");
             Assert.Equal(2, before.ChildNodes.Count);
             Assert.Equal("1", before["FailConnect"].GetAttribute("TryFailCount"));
-            Assert.Equal("3.0.0", before["SuccessConnect"].GetAttribute("ProgramVersion"));
+            Assert.Equal("3.0.0.0", before["SuccessConnect"].GetAttribute("ProgramVersion"));
 
             Restart(XMLData.Instance, () => XMLData.Create(folder, ModelVersion));
             CollectData.PostDriverVersion(ModelVersion);
             Assert.Equal(Sides(before), Sides(Record(folder, "J10")));
             Assert.Equal(2, Posts(CollectData.PostDataInDevice).Count);
+
+            CollectData.PostDriverVersion(new Version(3, 1));
+            Posts(() => CollectData.PostConnectionFailure(phone));
+            Assert.Equal("1", Record(folder, "J10")["FailConnect"].GetAttribute("TryFailCount"));
+            Assert.Equal("True", Record(folder, "J10")["FailConnect"].GetAttribute("Commit"));
         }
 
         [Fact]

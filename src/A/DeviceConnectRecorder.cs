@@ -594,8 +594,8 @@ namespace A
                 try
                 {
                     thisNode.SetAttribute(LastEndConnectTimeName, this.LastEndConnectTime.ToString());
-                    // Only the first three version parts are written.
-                    thisNode.SetAttribute(ProgramVersionName, this.ModelVersion.ToString(3));
+                    // Every version part is written, so the version reads back unchanged.
+                    thisNode.SetAttribute(ProgramVersionName, this.ModelVersion.ToString());
                     thisNode.SetAttribute(CommitName, this.ExitCommit.ToString());
                     thisNode.SetAttribute(TryFailCountName, this.TryFailCount.ToString());
                 }

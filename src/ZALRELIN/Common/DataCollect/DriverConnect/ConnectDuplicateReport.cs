@@ -561,7 +561,7 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
                 try
                 {
                     thisNode.SetAttribute(LastEndConnectTimeName, this.LastEndConnectTime.ToString());// 写最后操作连接时间
-                    thisNode.SetAttribute(ProgramVersionName, this.ModelVersion.ToString(3));// 写系统版本
+                    thisNode.SetAttribute(ProgramVersionName, this.ModelVersion.ToString());// 写系统版本
                     thisNode.SetAttribute(CommitName, this.ExitCommit.ToString());
                     thisNode.SetAttribute(TryFailCountName, this.TryFailCount.ToString());
                 }

@@ -535,9 +535,8 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
                 try
                 {
                     thisNode.SetAttribute(LastEndConnectTimeName, LastEndConnectTime.ToString());
-                    // ToString(3) throws when the version has fewer than three parts, such as the
-                    // empty default. The catch then skips writing the remaining attributes.
-                    thisNode.SetAttribute(ProgramVersionName, ModelVersion.ToString(3));
+                    // Every part is written, so the version reads back equal to DefaultVersion.
+                    thisNode.SetAttribute(ProgramVersionName, ModelVersion.ToString());
                     thisNode.SetAttribute(CommitName, ExitCommit.ToString());
                     thisNode.SetAttribute(TryFailCountName, TryFailCount.ToString());
                 }
