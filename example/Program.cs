@@ -20,7 +20,6 @@ namespace Example
                 Console.WriteLine("usage: Example.exe <record folder> <driver INF file>");
                 return;
             }
-            Directory.CreateDirectory(args[0]);
             Version version = new Version(3, 0, 0);
             XMLData.Create(args[0], version);
             ConnectDuplicateReport report = ConnectDuplicateReport.CreateConfig(args[0], version);

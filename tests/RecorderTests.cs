@@ -56,6 +56,10 @@ namespace DriverConnect.Tests
             XmlElement root = Saved(folder, XMLData.FileName).DocumentElement;
             Assert.Equal("DataCollectMap", root.Name);
             Assert.False(root.HasChildNodes);
+
+            string firstRun = Path.Combine(folder, "first-run");
+            Restart(XMLData.Instance, () => XMLData.Create(firstRun, ModelVersion));
+            Assert.False(Saved(firstRun, XMLData.FileName).DocumentElement.HasChildNodes);
         }
 
         /// <summary>
@@ -112,7 +116,7 @@ namespace DriverConnect.Tests
         [Fact]
         public void ConnectDuplicateReportRaisesItsPendingReportsOnce()
         {
-            string folder = Start();
+            string folder = Path.Combine(Start(), "first-run");
             ConnectDuplicateReport report = ConnectDuplicateReport.CreateConfig(folder, ModelVersion);
             var reports = new List<string>();
             report.DuplicateCommitHandler += (sender, e) => reports.Add(e.Success + " " + e.Info.TryFailCount + " " + e.Info.DeviceOSPlatform);

@@ -256,6 +256,7 @@ namespace A
             {
                 XmlNode newChild = this.document.AppendChild(this.document.CreateXmlDeclaration(ResourceStrings.Get(0x3b), ResourceStrings.Get(0x42), ResourceStrings.Get(0x4d)));
                 XmlNode node2 = this.document.AppendChild(this.document.CreateElement(RootNodeName));
+                Directory.CreateDirectory(Path.GetDirectoryName(this.FilePath));
                 bool local2 = this.Save();
             }
             else

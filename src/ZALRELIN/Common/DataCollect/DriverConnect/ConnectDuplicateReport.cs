@@ -259,6 +259,7 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
                 //创建模板
                 XmlNode xmlNode = this.mXmlDocument.AppendChild(this.mXmlDocument.CreateXmlDeclaration("1.0", "UTF-8", null));
                 this.mXmlDocument.AppendChild(this.mXmlDocument.CreateElement(ConnectDuplicateReport.RootNodeName));
+                Directory.CreateDirectory(Path.GetDirectoryName(this.FilePath));
                 bool saved = this.Save();
             }
             else

@@ -216,6 +216,7 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
             {
                 document.AppendChild(document.CreateXmlDeclaration("1.0", "utf-8", "yes"));
                 document.AppendChild(document.CreateElement(RootName));
+                Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
                 Save();
             }
             else
