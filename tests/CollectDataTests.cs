@@ -20,7 +20,7 @@ namespace DriverConnect.Tests
             Posts(() => { CollectData.PostConnectionStart(phone); CollectData.PostConnectionFailure(phone); });
             Assert.Equal("1", Record(folder, "J1").GetAttribute("SessionConnectCount"));
 
-            Restart(XMLData.Instance, () => XMLData.Create(folder, ModelVersion));
+            XMLData.Create(folder, ModelVersion);
             CollectData.PostDriverVersion(new Version(3, 1, 0));
             Assert.Equal("0", Record(folder, "J1").GetAttribute("SessionConnectCount"));
             Assert.Single(Posts(() => CollectData.PostConnectionStart(phone)));

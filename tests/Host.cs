@@ -35,22 +35,6 @@ namespace DriverConnect.Tests
             return folder;
         }
 
-        /// <summary>
-        /// Recorders that a test has replaced on its folder, kept referenced until the process ends.
-        /// </summary>
-        private static readonly List<object> Replaced = new List<object>();
-
-        /// <summary>
-        /// Plays the program's next run on the same folder: returns the recorder that create places
-        /// there, and keeps the one it replaces referenced, so that no finalizer saves the same file
-        /// while the new recorder or the test uses it.
-        /// </summary>
-        public static T Restart<T>(T replaced, Func<T> create)
-        {
-            Replaced.Add(replaced);
-            return create();
-        }
-
         public static MobileEntity Phone(string psn, bool interfaceExisted = true, string id = null)
         {
             USBDeviceInfo info = new USBDeviceInfo

@@ -36,10 +36,15 @@ namespace DriverConnect.Tests
             Assert.Equal("1", before["FailConnect"].GetAttribute("TryFailCount"));
             Assert.Equal("3.0.0.0", before["SuccessConnect"].GetAttribute("ProgramVersion"));
 
-            Restart(XMLData.Instance, () => XMLData.Create(folder, ModelVersion));
+            XMLData.Create(folder, ModelVersion);
             CollectData.PostDriverVersion(ModelVersion);
             Assert.Equal(Sides(before), Sides(Record(folder, "J10")));
             Assert.Equal(2, Posts(CollectData.PostDataInDevice).Count);
+            XMLData.Instance.Save();
+            string saved = File.ReadAllText(Path.Combine(folder, XMLData.FileName));
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            Assert.Equal(saved, File.ReadAllText(Path.Combine(folder, XMLData.FileName)));
 
             CollectData.PostDriverVersion(new Version(3, 1));
             Posts(() => CollectData.PostConnectionFailure(phone));
@@ -52,13 +57,13 @@ namespace DriverConnect.Tests
         {
             string folder = Start();
             File.WriteAllText(Path.Combine(folder, XMLData.FileName), "<DataCollectMap><DataCollectMap PSN=");
-            Restart(XMLData.Instance, () => XMLData.Create(folder, ModelVersion));
+            XMLData.Create(folder, ModelVersion);
             XmlElement root = Saved(folder, XMLData.FileName).DocumentElement;
             Assert.Equal("DataCollectMap", root.Name);
             Assert.False(root.HasChildNodes);
 
             string firstRun = Path.Combine(folder, "first-run");
-            Restart(XMLData.Instance, () => XMLData.Create(firstRun, ModelVersion));
+            XMLData.Create(firstRun, ModelVersion);
             Assert.False(Saved(firstRun, XMLData.FileName).DocumentElement.HasChildNodes);
         }
 
@@ -101,7 +106,7 @@ namespace DriverConnect.Tests
             side.SetAttribute("LastEndConnectTime", new DateTime(2000, 1, 1).ToString());
             side.SetAttribute("Commit", "False");
             document.Save(Path.Combine(folder, XMLData.FileName));
-            Restart(XMLData.Instance, () => XMLData.Create(folder, ModelVersion));
+            XMLData.Create(folder, ModelVersion);
             CollectData.PostDriverVersion(ModelVersion);
 
             Assert.Empty(Posts(() => Assert.False(XMLData.Instance.SaveEndTimeAndReport(true, "R9", TimeSpan.Zero))));
@@ -142,7 +147,7 @@ namespace DriverConnect.Tests
             report.DuplicateCommitHandler += (sender, e) => reports.Add(e.Success + " " + e.Info.TryFailCount);
             AssertTheIntervalRule((success, interval) => report.CheckCommitCollectIf(success, "R10", interval), reports);
 
-            Restart(report, () => ConnectDuplicateReport.CreateConfig(folder, new Version(3, 1, 0))).DuplicateCommitHandler += (sender, e) => reports.Add(e.Success + " " + e.Info.TryFailCount);
+            ConnectDuplicateReport.CreateConfig(folder, new Version(3, 1, 0)).DuplicateCommitHandler += (sender, e) => reports.Add(e.Success + " " + e.Info.TryFailCount);
             Assert.False(ConnectDuplicateReport.Config.CheckCommitCollectIf(true, "R10", TimeSpan.Zero));
             Assert.True(ConnectDuplicateReport.Config.UpdateOnProgramEnd());
             Assert.Equal(new[] { "False 2", "True 3", "True 1" }, reports);

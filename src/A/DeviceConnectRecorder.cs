@@ -45,6 +45,11 @@ namespace A
         /// </summary>
         public static DeviceConnectRecorder Create(string saveDirectory = "", Version modelVersion = null)
         {
+            // The replaced instance's finalizer would later write its older document over the file.
+            if (instance != null)
+            {
+                GC.SuppressFinalize(instance);
+            }
             instance = new DeviceConnectRecorder(saveDirectory);
             if (SSC.I(modelVersion, RSC.I))
             {
@@ -236,11 +241,17 @@ namespace A
 
         /// <summary>
         /// Saves on finalization as well, so in-memory changes since the last Save can still reach
-        /// the file.
+        /// the file. A save error is dropped, since nothing could catch it there.
         /// </summary>
         ~DeviceConnectRecorder()
         {
-            bool local1 = this.Save();
+            try
+            {
+                bool local1 = this.Save();
+            }
+            catch
+            {
+            }
         }
 
         /// <summary>

@@ -81,6 +81,11 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
         /// 创建模型
         public static ConnectDuplicateReport CreateConfig(string fileSubPath = "", Version modelVersion = null)
         {
+            //被替换实例的析构函数会用旧文档覆盖文件
+            if (sInstance != null)
+            {
+                GC.SuppressFinalize(sInstance);
+            }
             sInstance = new ConnectDuplicateReport(fileSubPath);
             if (modelVersion != null)
             {
@@ -247,7 +252,14 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
         /// 连接设备信息析构函数
         ~ConnectDuplicateReport()
         {
-            this.Save();
+            try
+            {
+                this.Save();
+            }
+            catch
+            {
+
+            }
         }
         #region 重复上报函数
         /// 加载创建一个默认连接文件

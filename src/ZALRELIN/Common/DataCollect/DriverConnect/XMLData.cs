@@ -65,6 +65,11 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
 
         public static XMLData Create(string filePath = "",  Version ModuleVersion = null)
         {
+            // The replaced instance's finalizer would later write its older document over the file.
+            if (instance != null)
+            {
+                GC.SuppressFinalize(instance);
+            }
             instance = new XMLData(filePath);
             
             // Passing a null version leaves DefaultVersion unchanged.
@@ -201,11 +206,16 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
         }
         
         /// <summary>
-        /// The finalizer saves the document. The document may already be finalized when this runs.
+        /// The finalizer saves the document, and drops a save error, since nothing could catch it.
+        /// The document may already be finalized when this runs.
         /// </summary>
         ~XMLData()
         {
-            bool Save = this.Save();
+            try
+            {
+                bool Save = this.Save();
+            }
+            catch { }
         }
         
         private bool FileLoadOrCreate()
