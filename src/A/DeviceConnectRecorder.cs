@@ -230,7 +230,7 @@ namespace A
         /// </summary>
         private bool CommitPendingExit(DeviceNode Device, DeviceConnectNode Connect)
         {
-            if (Connect.ExitCommit && USC.I(Connect.LastEndConnectTime, DateTime.MinValue))
+            if (Connect.ExitCommit && (this.connectReported != null) && USC.I(Connect.LastEndConnectTime, DateTime.MinValue))
             {
                 this.RaiseConnectReported(Connect == Device.SuccessInfo, Device);
                 Connect.ExitCommit = false;

@@ -236,7 +236,7 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
         /// 执行提交
         private bool CommitOnExit(DeviceNode deviceNode, DeviceConnectNode connectNode)
         {
-            if (connectNode.ExitCommit)
+            if (connectNode.ExitCommit && this.mDuplicateCommitHandler != null)
             {
                 if (connectNode.LastEndConnectTime != DateTime.MinValue)
                 {

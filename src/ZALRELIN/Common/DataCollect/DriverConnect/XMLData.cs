@@ -191,7 +191,7 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
         
         private bool CheckAndUploadConnectSaveInfo(XMLData.DeviceNode deviceNode, XMLData.DeviceConnectNode checkNode)
         {
-            if (checkNode.ExitCommit)
+            if (checkNode.ExitCommit && NoticeUser != null)
             {
                 // A MinValue time means the side has never ended a connection, so there is nothing
                 // to report for it.
