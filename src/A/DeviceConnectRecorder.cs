@@ -453,7 +453,7 @@ namespace A
                 int.TryParse(thisNode.GetAttribute(SessionConnectCountName), out result);
                 this.SessionConnectCount = result;
                 XmlElement local2 = this.FailInfo.Read(this.IsConnectSubNodeExist(thisNode, DeviceConnectRecorder.DeviceConnectNode.FailNodeName));
-                XmlElement local4 = this.SuccessInfo.Read(this.IsConnectSubNodeExist(thisNode, DeviceConnectRecorder.DeviceConnectNode.SunncessNodeName));
+                XmlElement local4 = this.SuccessInfo.Read(this.IsConnectSubNodeExist(thisNode, DeviceConnectRecorder.DeviceConnectNode.SuccessNodeName));
                 DateTime result1 = DateTime.Now;
                 bool b1_1 = DateTime.TryParse(thisNode.GetAttribute(BeginConnectTimeName), out result1);
                 this.BeginConnectTime = result1;
@@ -478,7 +478,7 @@ namespace A
                 thisNode.SetAttribute(TotalConnectCountName, this.TotalConnectCount.ToString());
                 thisNode.SetAttribute(SessionConnectCountName, this.SessionConnectCount.ToString());
                 XmlElement local2 = this.FailInfo.Write(this.CheckCreateConnectSubNode(thisNode, DeviceConnectRecorder.DeviceConnectNode.FailNodeName));
-                XmlElement local5 = this.SuccessInfo.Write(this.CheckCreateConnectSubNode(thisNode, DeviceConnectRecorder.DeviceConnectNode.SunncessNodeName));
+                XmlElement local5 = this.SuccessInfo.Write(this.CheckCreateConnectSubNode(thisNode, DeviceConnectRecorder.DeviceConnectNode.SuccessNodeName));
                 // Times are written in the current culture's default format and read back with
                 // DateTime.TryParse, so a culture change between runs can turn them into
                 // DateTime.MinValue.
@@ -556,7 +556,7 @@ namespace A
                 this.ExitCommit = true;
             }
 
-            public static readonly string SunncessNodeName = ResourceStrings.Get(0x1a7);
+            public static readonly string SuccessNodeName = ResourceStrings.Get(0x1a7);
             public static readonly string FailNodeName = ResourceStrings.Get(0x1c4);
             private static readonly string LastEndConnectTimeName = ResourceStrings.Get(0x1db);
             private static readonly string TryFailCountName = ResourceStrings.Get(0x200);

@@ -29,8 +29,8 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
         /// Failure reports are throttled to one per hour per device and success reports to one per
         /// half hour; see CheckStatusContinue.
         /// </summary>
-        private static readonly TimeSpan UnReportDateSpan = new TimeSpan(1, 0, 0);
-        private static readonly TimeSpan ReportDateSpan = new TimeSpan(0, 30, 0);
+        private static readonly TimeSpan FailReportDateSpan = new TimeSpan(1, 0, 0);
+        private static readonly TimeSpan SuccessReportDateSpan = new TimeSpan(0, 30, 0);
         
         /// <summary>
         /// Sets the version first so that stored records from another program version are treated
@@ -90,7 +90,7 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
                 return;
             }
 
-            bool result = XMLData.Instance.SaveEndTimeAndReport(true, GetDevicePSN(device), ReportDateSpan);
+            bool result = XMLData.Instance.SaveEndTimeAndReport(true, GetDevicePSN(device), SuccessReportDateSpan);
             DataCollectManager.PostStreamData(ConnectSuccessKey, new ConnectSuccessInfo(device));
         }
 
@@ -118,7 +118,7 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
                     }
                 }
                 
-                bool savePoint = XMLData.Instance.SaveEndTimeAndReport(false, GetDevicePSN(device), UnReportDateSpan);
+                bool savePoint = XMLData.Instance.SaveEndTimeAndReport(false, GetDevicePSN(device), FailReportDateSpan);
             }
             
             DataCollectManager.PostStreamData(ConnectFailKey, new ConnectFailInfo(device, CurrentConnectionStatus.ToString()));

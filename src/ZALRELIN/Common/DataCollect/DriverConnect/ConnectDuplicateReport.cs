@@ -377,31 +377,31 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
             {
                 DeviceConnectNode firstInfo = connectSuccess ? this.SuccessInfo : this.FailInfo;
                 DeviceConnectNode lastInfo = connectSuccess ? this.FailInfo : this.SuccessInfo;
-                var checkIf_1 = firstInfo.LastEndConnectTime + checkInterval <= DateTime.Now;
-                var checkIf_2 = firstInfo.LastEndConnectTime >= lastInfo.LastEndConnectTime;
-                if (checkIf_1 || !checkIf_2)
+                var checkTimeOk = firstInfo.LastEndConnectTime + checkInterval <= DateTime.Now;
+                var isNewConnect = firstInfo.LastEndConnectTime >= lastInfo.LastEndConnectTime;
+                if (checkTimeOk || !isNewConnect)
                 {
                     //间隔或者状态不一致都更新结束时间
                     firstInfo.UpdateLastEndConnectTime();
                 }
-                if (checkIf_1)
+                if (checkTimeOk)
                 {
-                    if (checkIf_2)
+                    if (isNewConnect)
                     {
                         firstInfo.ExitCommit = false;
                     }
                 }
-                return checkIf_1 && checkIf_2;
+                return checkTimeOk && isNewConnect;
             }
 
             /// 获取最后一次连接持续时间
             private TimeSpan GetLastConnectDuration()
             {
-                TimeSpan duration1 = this.EndConnectTime - this.BeginConnectTime;
-                TimeSpan duration2 = this.SuccessInfo.LastEndConnectTime - this.BeginConnectTime;
-                TimeSpan duration3 = this.FailInfo.LastEndConnectTime - this.BeginConnectTime;
-                TimeSpan duration = duration1 >= TimeSpan.Zero ? duration1 :
-                    (duration3 >= TimeSpan.Zero ? duration3 : (duration2 > duration3 ? duration2 : duration3));
+                TimeSpan current = this.EndConnectTime - this.BeginConnectTime;
+                TimeSpan success = this.SuccessInfo.LastEndConnectTime - this.BeginConnectTime;
+                TimeSpan fail = this.FailInfo.LastEndConnectTime - this.BeginConnectTime;
+                TimeSpan duration = current >= TimeSpan.Zero ? current :
+                    (fail >= TimeSpan.Zero ? fail : (success > fail ? success : fail));
                 return duration < TimeSpan.Zero ? TimeSpan.Zero : duration;
             }
             #endregion
@@ -423,7 +423,7 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
                 this.SessionConnectCount = data;
                 //读子节点
                 XmlElement fail = this.FailInfo.Read(this.IsConnectSubNodeExist(thisNode, DeviceConnectNode.FailNodeName));
-                XmlElement sunnessInfo = this.SuccessInfo.Read(this.IsConnectSubNodeExist(thisNode, DeviceConnectNode.SunncessNodeName));
+                XmlElement sunnessInfo = this.SuccessInfo.Read(this.IsConnectSubNodeExist(thisNode, DeviceConnectNode.SuccessNodeName));
                 //读连接时间
                 DateTime dateTime = DateTime.Now;
                 bool bRet = DateTime.TryParse(thisNode.GetAttribute(BeginConnectTimeName), out dateTime);
@@ -452,7 +452,7 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
                 XmlElement fail = this.FailInfo.Write(
                     this.CheckCreateConnectSubNode(thisNode, DeviceConnectNode.FailNodeName));
                 XmlElement sunnessInfo = this.SuccessInfo.Write(
-                    this.CheckCreateConnectSubNode(thisNode, DeviceConnectNode.SunncessNodeName));
+                    this.CheckCreateConnectSubNode(thisNode, DeviceConnectNode.SuccessNodeName));
                 //写连接时间
                 thisNode.SetAttribute(BeginConnectTimeName, this.BeginConnectTime.ToString());
                 thisNode.SetAttribute(EndConnectTimeName, this.EndConnectTime.ToString());
@@ -523,7 +523,7 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
             #endregion
             #region 静态成员
             /// SuccessNode名
-            public static readonly string SunncessNodeName = "Success";
+            public static readonly string SuccessNodeName = "Success";
             /// FailNode名
             public static readonly string FailNodeName = "Fail";
             /// LastEndCheckConnectTime属性
@@ -602,15 +602,15 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
             public bool CheckSystemContinueRun()
             {
                 var connectInfoTime = this.LastEndConnectTime;
-                var sameVersion = connectInfoTime >= ConnectDuplicateUtils.SystemRunTime();
-                if (!sameVersion)
+                var continueRun = connectInfoTime >= ConnectDuplicateUtils.SystemRunTime();
+                if (!continueRun)
                 {
                     //重置信息
                     this.ExitCommit = true;
                     //重新赋值时间
                     this.UpdateLastEndConnectTime();
                 }
-                return sameVersion;
+                return continueRun;
             }
             /// 更新存在的时间
             public void UpdateLastEndConnectTime()

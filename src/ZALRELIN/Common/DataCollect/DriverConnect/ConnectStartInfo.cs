@@ -39,23 +39,23 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
                 {
                     return;
                 }
-                IUSBDeviceBaseInfo dge = this.device.Connection.DeviceInfo as IUSBDeviceBaseInfo;
-                if (dge != null)
+                IUSBDeviceBaseInfo devBaseInfo = this.device.Connection.DeviceInfo as IUSBDeviceBaseInfo;
+                if (devBaseInfo != null)
                 {
-                    this.Device_VID = dge.DeviceNode.VID;
-                    this.Device_PID = dge.DeviceNode.PID;
-                    this.Device_ID = dge.DeviceNode.Id;
-                    this.Device_Description = dge.DeviceNode.FriendlyName;
-                    this.Device_WpdName = dge.DeviceNode.WpdName;
-                    this.Device_BUS_Description = dge.DeviceNode.Product;
-                    this.Dev_Manufacturer = dge.Manufacturer;
+                    this.Device_VID = devBaseInfo.DeviceNode.VID;
+                    this.Device_PID = devBaseInfo.DeviceNode.PID;
+                    this.Device_ID = devBaseInfo.DeviceNode.Id;
+                    this.Device_Description = devBaseInfo.DeviceNode.FriendlyName;
+                    this.Device_WpdName = devBaseInfo.DeviceNode.WpdName;
+                    this.Device_BUS_Description = devBaseInfo.DeviceNode.Product;
+                    this.Dev_Manufacturer = devBaseInfo.Manufacturer;
                     // The friendly name reuses the same source as Device_Description.
-                    this.Dev_Friend_Name = dge.DeviceNode.FriendlyName;
-                    this.Dev_Class_GUID = DevicePropertyReader.RegistryPropertyValue(dge.Id, DevicePropertyReader.DeviceProperty.ClassGUID);
+                    this.Dev_Friend_Name = devBaseInfo.DeviceNode.FriendlyName;
+                    this.Dev_Class_GUID = DevicePropertyReader.RegistryPropertyValue(devBaseInfo.Id, DevicePropertyReader.DeviceProperty.ClassGUID);
                     // Connect type and platform are set only inside this block, so they stay null
                     // whenever the lookup yields nothing.
                     this.Connect_Type = this.device.Connection.Mode.ToString();
-                    this.Device_Platform = dge.OSPlatform.ToString();
+                    this.Device_Platform = devBaseInfo.OSPlatform.ToString();
                 }
             }
         }

@@ -39,11 +39,11 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
             }
 
             Version validVer = null;
-            foreach (var verIte in verTokens)
+            foreach (var verToken in verTokens)
             {
                 try
                 {
-                    validVer = new Version(verIte);
+                    validVer = new Version(verToken);
                 }
                 catch
                 {

@@ -95,19 +95,19 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
             }
             
             XMLData.DeviceConnectNode.DefaultVersion = ModuleVersion;
-            XmlElement rootElemnt = document.DocumentElement;
-            if (rootElemnt == null)
+            XmlElement rootElement = document.DocumentElement;
+            if (rootElement == null)
             {
                 return;
             }
             
             // The loop runs backwards because the lookup helper re-appends the element, which
             // moves it to the end of the root's children.
-            for (int i = rootElemnt.ChildNodes.Count - 1; i >= 0; i--)
+            for (int i = rootElement.ChildNodes.Count - 1; i >= 0; i--)
             {
                 // This assumes every child of the root is an element with a PSN. A non-element
                 // child would cause a null dereference here.
-                XmlElement device = rootElemnt.ChildNodes[i] as XmlElement;
+                XmlElement device = rootElement.ChildNodes[i] as XmlElement;
                 DeviceNode deviceNode = AddTotalConnectCountAndReturnDeviceNode(device.GetAttribute(XMLData.DeviceNode.PSNName));
                 deviceNode.SessionConnectCount = 0;
                 XmlElement node = deviceNode.Write(device);
@@ -171,13 +171,13 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
         {
             if (document == null || string.IsNullOrEmpty(FilePath))
                 return false;
-            XmlElement rootElemnt = document.DocumentElement;
-            if (rootElemnt == null)
+            XmlElement rootElement = document.DocumentElement;
+            if (rootElement == null)
                 return false;
             bool SaveFile = false;
-            for (int i = rootElemnt.ChildNodes.Count - 1; i >= 0; i--)
+            for (int i = rootElement.ChildNodes.Count - 1; i >= 0; i--)
             {
-                XmlElement device = rootElemnt.ChildNodes[i] as XmlElement;
+                XmlElement device = rootElement.ChildNodes[i] as XmlElement;
                 DeviceNode deviceNode = AddTotalConnectCountAndReturnDeviceNode(device.GetAttribute(XMLData.DeviceNode.PSNName));
                 SaveFile |= CheckAndUploadConnectSaveInfo(deviceNode, deviceNode.SuccessInfo);
                 SaveFile |= CheckAndUploadConnectSaveInfo(deviceNode, deviceNode.FailInfo);
@@ -222,7 +222,7 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
         {
             document = new XmlDocument();
             // An unreadable file is deleted and replaced by an empty root with a declaration.
-            if (!File.Exists(FilePath) || !RelaodXMLFile(FilePath))
+            if (!File.Exists(FilePath) || !ReloadXMLFile(FilePath))
             {
                 document.AppendChild(document.CreateXmlDeclaration("1.0", "utf-8", "yes"));
                 document.AppendChild(document.CreateElement(RootName));
@@ -238,7 +238,7 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
             return true;
         }
 
-        private bool RelaodXMLFile(string mapFilePath)
+        private bool ReloadXMLFile(string mapFilePath)
         {
             document = new XmlDocument();
             document.XmlResolver = null;
@@ -399,7 +399,7 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
                 SessionConnectCount = i;
                 
                 FailInfo.Read(IsConnectSubNodeExist(thisNode, DeviceConnectNode.FailNodeName));
-                XmlElement success = SuccessInfo.Read(IsConnectSubNodeExist(thisNode, DeviceConnectNode.SunncessNodeName));
+                XmlElement success = SuccessInfo.Read(IsConnectSubNodeExist(thisNode, DeviceConnectNode.SuccessNodeName));
                 
                 DateTime tempTime = DateTime.Now;
                 // When parsing fails, TryParse writes MinValue, not the value set just before it.
@@ -430,7 +430,7 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
                 thisNode.SetAttribute(TotalConnectCountName, TotalConnectCount.ToString());
                 thisNode.SetAttribute(SessionConnectCountName, SessionConnectCount.ToString());
                 XmlElement failNode = FailInfo.Write(CheckCreateConnectSubNode(thisNode, DeviceConnectNode.FailNodeName));
-                XmlElement successNode = SuccessInfo.Write(CheckCreateConnectSubNode(thisNode, DeviceConnectNode.SunncessNodeName));
+                XmlElement successNode = SuccessInfo.Write(CheckCreateConnectSubNode(thisNode, DeviceConnectNode.SuccessNodeName));
                 // Times are written with the culture-dependent ToString, so the file reads back
                 // correctly only under a compatible culture.
                 thisNode.SetAttribute(BeginConnectTimeName, BeginConnectTime.ToString());
@@ -496,7 +496,7 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
                 ExitCommit = true;
             }
             
-            public static readonly string SunncessNodeName = "SuccessConnect";
+            public static readonly string SuccessNodeName = "SuccessConnect";
             public static readonly string FailNodeName = "FailConnect";
             private static readonly string LastEndConnectTimeName = "LastEndConnectTime";
             private static readonly string TryFailCountName = "TryFailCount";
