@@ -8,11 +8,11 @@ namespace A
         {
             // Masking keeps the tick count non-negative after it wraps, which happens about every
             // 24.9 days. Milliseconds times 10,000 gives ticks.
-            int tickCount = Environment.TickCount & 0x7fffffff; 
-            TimeSpan span = new TimeSpan(Convert.ToInt64((Convert.ToInt64(tickCount) * 10L) * 1000L));
+            int tickCount = Environment.TickCount & int.MaxValue;
+            TimeSpan span = new TimeSpan(tickCount * TimeSpan.TicksPerMillisecond);
             // Only whole days through seconds are subtracted, so the result keeps the current
             // time's fraction of a second.
-            return DateTime.Now.AddDays((double) -span.Days).AddHours((double) -span.Hours).AddMinutes((double) -span.Minutes).AddSeconds((double) -span.Seconds);
+            return DateTime.Now.AddDays(-span.Days).AddHours(-span.Hours).AddMinutes(-span.Minutes).AddSeconds(-span.Seconds);
         }
     }
 }

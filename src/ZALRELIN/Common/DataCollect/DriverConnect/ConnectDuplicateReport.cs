@@ -40,9 +40,8 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
         {
             //系统启动时间
             int iTickCount = Environment.TickCount & int.MaxValue;
-            TimeSpan ts = new TimeSpan(Convert.ToInt64(Convert.ToInt64(iTickCount) * 10000));
-            DateTime runTime = DateTime.MinValue;
-            runTime = DateTime.Now.AddDays(-ts.Days);
+            TimeSpan ts = new TimeSpan(iTickCount * TimeSpan.TicksPerMillisecond);
+            DateTime runTime = DateTime.Now.AddDays(-ts.Days);
             runTime = runTime.AddHours(-ts.Hours);
             runTime = runTime.AddMinutes(-ts.Minutes);
             runTime = runTime.AddSeconds(-ts.Seconds);

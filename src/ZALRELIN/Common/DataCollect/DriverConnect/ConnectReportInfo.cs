@@ -10,9 +10,9 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
             // A null info leaves all three properties at their defaults.
             if (info != null)
             {
-                // 0x7b2 is 1970, so the estimate is midnight on 1 January 1970 plus the duration;
-                // 90 seconds gives 00:01:30 that day.
-                DateTime time = new DateTime(0x7b2, 1, 1);
+                // The estimate is midnight on 1 January 1970 plus the duration; 90 seconds gives
+                // 00:01:30 that day.
+                DateTime time = new DateTime(1970, 1, 1);
                 this.Connect_Time_Estimate = time.AddTicks(info.LastConnectDuration.Ticks);
                 this.Connect_TryFail_Count = info.TryFailCount;
                 this.Device_Platform = info.DeviceOSPlatform;

@@ -11,7 +11,7 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
         public static DateTime GetBeginBootTime()
         {
             int tick = Environment.TickCount & Int32.MaxValue;
-            TimeSpan elapsedSpan = new TimeSpan(Convert.ToInt64(Convert.ToInt64(tick) * TimeSpan.TicksPerMillisecond));
+            TimeSpan elapsedSpan = new TimeSpan(tick * TimeSpan.TicksPerMillisecond);
             return DateTime.Now.AddDays(-elapsedSpan.Days).AddHours(-elapsedSpan.Hours)
              .AddMinutes(-elapsedSpan.Minutes).AddSeconds(-elapsedSpan.Seconds);
         }
