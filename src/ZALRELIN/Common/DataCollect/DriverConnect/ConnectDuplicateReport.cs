@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Threading;
 using System.Xml;
 ///
 ///连接程序重复上报管理类
@@ -55,7 +54,6 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
         // 连接Xml文档,定义驱动连接相关信息
         private XmlDocument mXmlDocument = null;
         private static ConnectDuplicateReport sInstance = null;
-        private EventHandler<DuplicateCommitEventArgs> mDuplicateCommitHandler = null;
         private string mFilePath;
         // 保存文件名
         public static readonly string ConfigFileName = "ConnectDeviceReport.xml";
@@ -106,31 +104,7 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
         }
         /// 事件
         ///   EventHandler&lt;DuplicateCommitEventArgs&gt; DuplicateCommitHandler
-        public event EventHandler<DuplicateCommitEventArgs> DuplicateCommitHandler
-        {
-            add
-            {
-                EventHandler<DuplicateCommitEventArgs> current = this.mDuplicateCommitHandler;
-                EventHandler<DuplicateCommitEventArgs> original;
-                do
-                {
-                    original = current;
-                    current = Interlocked.CompareExchange<EventHandler<DuplicateCommitEventArgs>>(ref this.mDuplicateCommitHandler, (EventHandler<DuplicateCommitEventArgs>)Delegate.Combine(original, value), current);
-                }
-                while ((object)current != (object)original);
-            }
-            remove
-            {
-                EventHandler<DuplicateCommitEventArgs> current = this.mDuplicateCommitHandler;
-                EventHandler<DuplicateCommitEventArgs> original;
-                do
-                {
-                    original = current;
-                    current = Interlocked.CompareExchange<EventHandler<DuplicateCommitEventArgs>>(ref this.mDuplicateCommitHandler, (EventHandler<DuplicateCommitEventArgs>)Delegate.Remove(original, value), current);
-                }
-                while ((object)current != (object)original);
-            }
-        }
+        public event EventHandler<DuplicateCommitEventArgs> DuplicateCommitHandler;
         /// 保存文件
         public string FilePath
         {
@@ -235,7 +209,7 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
         /// 执行提交
         private bool CommitOnExit(DeviceNode deviceNode, DeviceConnectNode connectNode)
         {
-            if (connectNode.ExitCommit && this.mDuplicateCommitHandler != null)
+            if (connectNode.ExitCommit && this.DuplicateCommitHandler != null)
             {
                 if (connectNode.LastEndConnectTime != DateTime.MinValue)
                 {
@@ -325,7 +299,7 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
         /// 提交
         private void Commit(bool success, DeviceNode deviceNode)
         {
-            EventHandler<DuplicateCommitEventArgs> handler = this.mDuplicateCommitHandler;
+            EventHandler<DuplicateCommitEventArgs> handler = this.DuplicateCommitHandler;
             if (handler != null)
             {
                 DeviceConnectNode info = success ? deviceNode.SuccessInfo : deviceNode.FailInfo;
