@@ -55,7 +55,7 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
             }
             
             XMLData.Instance.Save();
-            bool result = XMLData.Instance.CheckStatusForReport();
+            XMLData.Instance.CheckStatusForReport();
         }
         
         /// <summary>
@@ -90,7 +90,7 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
                 return;
             }
 
-            bool result = XMLData.Instance.SaveEndTimeAndReport(true, GetDevicePSN(device), SuccessReportDateSpan);
+            XMLData.Instance.SaveEndTimeAndReport(true, GetDevicePSN(device), SuccessReportDateSpan);
             DataCollectManager.PostStreamData(ConnectSuccessKey, new ConnectSuccessInfo(device));
         }
 
@@ -118,7 +118,7 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
                     }
                 }
                 
-                bool savePoint = XMLData.Instance.SaveEndTimeAndReport(false, GetDevicePSN(device), FailReportDateSpan);
+                XMLData.Instance.SaveEndTimeAndReport(false, GetDevicePSN(device), FailReportDateSpan);
             }
             
             DataCollectManager.PostStreamData(ConnectFailKey, new ConnectFailInfo(device, CurrentConnectionStatus.ToString()));
@@ -201,8 +201,8 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
         /// </summary>
         private static void CheckConnectReportCallback()
         {
-            XMLData.Instance.NoticeUser -= new EventHandler<AppConnectNoticeEvent>(connectReportCallback);
-            XMLData.Instance.NoticeUser += new EventHandler<AppConnectNoticeEvent>(connectReportCallback);
+            XMLData.Instance.NoticeUser -= connectReportCallback;
+            XMLData.Instance.NoticeUser += connectReportCallback;
         }
 
         /// <summary>

@@ -73,7 +73,7 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
             instance = new XMLData(filePath);
             
             // Passing a null version leaves DefaultVersion unchanged.
-            if (ModuleVersion != default(Version))
+            if (ModuleVersion != null)
             {
                 XMLData.DeviceConnectNode.DefaultVersion = ModuleVersion;
             }
@@ -110,7 +110,7 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
                 XmlElement device = rootElement.ChildNodes[i] as XmlElement;
                 DeviceNode deviceNode = AddTotalConnectCountAndReturnDeviceNode(device.GetAttribute(XMLData.DeviceNode.PSNName));
                 deviceNode.SessionConnectCount = 0;
-                XmlElement node = deviceNode.Write(device);
+                deviceNode.Write(device);
             }
         }
 
@@ -118,7 +118,7 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
         {
             DeviceNode deviceNode = AddTotalConnectCountAndReturnDeviceNode(psn, devicePlatform);
             deviceNode.BeginConnectTime = DateTime.Now;
-            XmlElement node = deviceNode.Write(FindConnectInfo(psn));
+            deviceNode.Write(FindConnectInfo(psn));
         }
 
         /// <summary>
@@ -158,7 +158,7 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
             }
             
             deviceNode.Write(FindConnectInfo(psn));
-            bool save = Save();
+            Save();
             return reportEvent;
         }
 
@@ -183,7 +183,7 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
                 SaveFile |= CheckAndUploadConnectSaveInfo(deviceNode, deviceNode.FailInfo);
                 if (SaveFile)
                 {
-                    XmlElement node = deviceNode.Write(device);
+                    deviceNode.Write(device);
                 }
             }
             return SaveFile;
@@ -213,7 +213,7 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
         {
             try
             {
-                bool Save = this.Save();
+                Save();
             }
             catch { }
         }
@@ -285,7 +285,7 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
         {
             XmlElement device = FindConnectInfo(psn);
             XMLData.DeviceNode dNode = new XMLData.DeviceNode(psn, devicePlatform);
-            XmlNode newNode = document.DocumentElement.AppendChild(device == null
+            document.DocumentElement.AppendChild(device == null
                 ? dNode.Write(document.CreateElement(XMLData.DeviceNode.NodeName))
                 : dNode.Read(device));
             return dNode;
@@ -399,15 +399,15 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
                 SessionConnectCount = i;
                 
                 FailInfo.Read(IsConnectSubNodeExist(thisNode, DeviceConnectNode.FailNodeName));
-                XmlElement success = SuccessInfo.Read(IsConnectSubNodeExist(thisNode, DeviceConnectNode.SuccessNodeName));
+                SuccessInfo.Read(IsConnectSubNodeExist(thisNode, DeviceConnectNode.SuccessNodeName));
                 
                 DateTime tempTime = DateTime.Now;
                 // When parsing fails, TryParse writes MinValue, not the value set just before it.
-                bool hasTime = DateTime.TryParse(thisNode.GetAttribute(BeginConnectTimeName), out tempTime);
+                DateTime.TryParse(thisNode.GetAttribute(BeginConnectTimeName), out tempTime);
                 BeginConnectTime = tempTime;
                 
                 tempTime = DateTime.Now;
-                bool hasEndTime = DateTime.TryParse(thisNode.GetAttribute(EndConnectTimeName), out tempTime);
+                DateTime.TryParse(thisNode.GetAttribute(EndConnectTimeName), out tempTime);
                 EndConnectTime = tempTime;
                 
                 string devicePlatform = thisNode.GetAttribute(DeviceOSPlatformName);
@@ -429,8 +429,8 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
                 thisNode.SetAttribute(PSNName, PSN);
                 thisNode.SetAttribute(TotalConnectCountName, TotalConnectCount.ToString());
                 thisNode.SetAttribute(SessionConnectCountName, SessionConnectCount.ToString());
-                XmlElement failNode = FailInfo.Write(CheckCreateConnectSubNode(thisNode, DeviceConnectNode.FailNodeName));
-                XmlElement successNode = SuccessInfo.Write(CheckCreateConnectSubNode(thisNode, DeviceConnectNode.SuccessNodeName));
+                FailInfo.Write(CheckCreateConnectSubNode(thisNode, DeviceConnectNode.FailNodeName));
+                SuccessInfo.Write(CheckCreateConnectSubNode(thisNode, DeviceConnectNode.SuccessNodeName));
                 // Times are written with the culture-dependent ToString, so the file reads back
                 // correctly only under a compatible culture.
                 thisNode.SetAttribute(BeginConnectTimeName, BeginConnectTime.ToString());
@@ -512,7 +512,7 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
                 }
                 
                 DateTime endTime = DateTime.MinValue;
-                bool hasTime = DateTime.TryParse(thisNode.GetAttribute(LastEndConnectTimeName), out endTime);
+                DateTime.TryParse(thisNode.GetAttribute(LastEndConnectTimeName), out endTime);
                 LastEndConnectTime = endTime;
                 
                 try
@@ -526,11 +526,11 @@ namespace ZALRELIN.Common.DataCollect.DriverConnect
                 
                 bool commit = true;
                 // When parsing fails, TryParse sets commit to false, not to the initial true.
-                bool hasCommit = bool.TryParse(thisNode.GetAttribute(CommitName), out commit);
+                bool.TryParse(thisNode.GetAttribute(CommitName), out commit);
                 ExitCommit = commit;
                 
                 int count = 0;
-                bool hasCount = int.TryParse(thisNode.GetAttribute(TryFailCountName), out count);
+                int.TryParse(thisNode.GetAttribute(TryFailCountName), out count);
                 TryFailCount = count;
                 
                 return thisNode;
